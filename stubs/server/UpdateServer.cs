@@ -10,7 +10,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
-public class UpdateServer
+public class UpdateServer : IDisposable
 {
     private readonly TcpListener listener;
     private readonly string folder;
@@ -23,7 +23,7 @@ public class UpdateServer
         new Thread(serve) { IsBackground = true }.Start();
     }
 
-    public void Stop()
+    public void Dispose()
     {
         listener.Stop();
     }
@@ -40,7 +40,7 @@ public class UpdateServer
         }
         catch (SocketException)
         {
-            // Stop() ends the wait for the next request.
+            // Dispose() ends the wait for the next request.
         }
     }
 

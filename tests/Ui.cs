@@ -1,0 +1,126 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using VALVANIA.EC.UI;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts the main window as Program.Main does, with the engine file that EC_ENGINE_FILE names and the
+/// update server stand-in behind http_proxy, and pumps the window's messages while a test waits.
+/// </summary>
+static class Ui
+{
+    public const int Port = 8124;
+
+    static Ui()
+    {
+        Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Port);
+    }
+
+    public static ExpressCacheApp Start(bool show = true, string engine = "TotalReadSize=1000000000\nTotalCacheReadSize=900000000\nOEMName=Example OEM\nCacheDevice=SSD 0")
+    {
+        string folder = NewFolder();
+        Engine(folder, engine);
+        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+        ExpressCacheApp app = new ExpressCacheApp(folder);
+        if (show)
+            app.Show();
+        Application.DoEvents();
+        return app;
+    }
+
+    public static string NewFolder()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "ec-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        return folder;
+    }
+
+    public static void Engine(string folder, string engine)
+    {
+        string file = Path.Combine(folder, "engine.txt");
+        File.WriteAllText(file, engine ?? "");
+        Environment.SetEnvironmentVariable("EC_ENGINE_FILE", engine == null ? null : file);
+    }
+
+    /// <summary>Serves an update list of the given versions, and the setup stand-in (or the bytes given).</summary>
+    public static UpdateServer Serve(string version, string engineVersion = "1.0.0.0", string listFolder = "Config", byte[] setup = null)
+    {
+        string folder = NewFolder();
+        Directory.CreateDirectory(Path.Combine(folder, "cache", listFolder));
+        File.WriteAllText(Path.Combine(folder, "cache", listFolder, "ExpressCacheLista.xml"),
+            "<lista><Application_Installer><version>" + version + "</version><engine_version>" + engineVersion
+            + "</engine_version><url>http://updates.example/cache/ExpressCacheSetup.exe</url></Application_Installer></lista>");
+        string setupFile = Path.Combine(folder, "cache", "ExpressCacheSetup.exe");
+        if (setup != null)
+            File.WriteAllBytes(setupFile, setup);
+        else
+            Process.Start("mcs", "-out:" + setupFile + " " + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Setup.cs")).WaitForExit();
+        return new UpdateServer(folder, Port);
+    }
+
+    public static void Click(ExpressCacheApp app, string scriptFunction)
+    {
+        app.webBrowser1.Document.InvokeScript(scriptFunction);
+    }
+
+    public static string Inner(ExpressCacheApp app, string id)
+    {
+        return app.webBrowser1.Document.GetElementById(id).InnerHtml;
+    }
+
+    public static bool Visible(ExpressCacheApp app, string id)
+    {
+        return app.webBrowser1.Document.GetElementById(id).Style.Display != "none";
+    }
+
+    public static T Field<T>(object owner, string name)
+    {
+        return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+    }
+
+    public static void WaitFor(Func<bool> done, int milliseconds = 15000)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        while (!done())
+        {
+            Assert.True(watch.ElapsedMilliseconds < milliseconds, "timed out");
+            Application.DoEvents();
+            Thread.Sleep(10);
+        }
+    }
+
+    /// <summary>Sets a registry value, and takes away on Dispose what it added.</summary>
+    public static IDisposable Registry(RegistryKey root, string path, string name, object value)
+    {
+        string created = null;
+        string[] parts = path.Split('\\');
+        for (int i = 1; i <= parts.Length && created == null; i++)
+            if (root.OpenSubKey(String.Join("\\", parts, 0, i)) == null)
+                created = String.Join("\\", parts, 0, i);
+        using (RegistryKey key = root.CreateSubKey(path))
+            if (name != null)
+                key.SetValue(name, value);
+        return new Undo(() =>
+        {
+            if (created != null)
+                root.DeleteSubKeyTree(created);
+            else if (name != null)
+                using (RegistryKey key = root.OpenSubKey(path, true))
+                    key.DeleteValue(name);
+        });
+    }
+
+    private sealed class Undo : IDisposable
+    {
+        private readonly Action undo;
+        public Undo(Action undo) { this.undo = undo; }
+        public void Dispose() { undo(); }
+    }
+}
