@@ -96,12 +96,15 @@ static class Ui
         }
     }
 
-    /// <summary>Sets a registry value, and takes away on Dispose what it added.</summary>
+    /// <summary>
+    /// Sets a registry value, and takes away on Dispose what it added below the root's Software key, which
+    /// Windows always has: Mono keeps a deleted top-level key in memory and writes it back.
+    /// </summary>
     public static IDisposable Registry(RegistryKey root, string path, string name, object value)
     {
         string created = null;
         string[] parts = path.Split('\\');
-        for (int i = 1; i <= parts.Length && created == null; i++)
+        for (int i = 2; i <= parts.Length && created == null; i++)
             if (root.OpenSubKey(String.Join("\\", parts, 0, i)) == null)
                 created = String.Join("\\", parts, 0, i);
         using (RegistryKey key = root.CreateSubKey(path))

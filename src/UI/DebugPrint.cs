@@ -27,6 +27,7 @@ namespace VALVANIA.EC.UI
                 strClassFileName = strClassFileName.Substring(strClassFileName.LastIndexOf("\\") + 1);
                 
                 string strDebugOut = "EC: " + strClassFileName + "(" + sf.GetFileLineNumber() + ") - " + strMessage;
+                Trace.WriteLine(strDebugOut);
             }
         }
     }
