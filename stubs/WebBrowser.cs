@@ -15,8 +15,7 @@ namespace System.Windows.Forms
 {
     public class WebBrowser : Control
     {
-        private static readonly string[] BLOCKS = { "div", "p", "table", "tr", "br", "h1", "h2" };
-        private static readonly string[] HIDDEN = { "head", "title", "style" };
+        private static readonly string[] BLOCKS = { "div", "table", "tr", "br" };
         private readonly Dictionary<Rectangle, string> links = new Dictionary<Rectangle, string>();
 
         public object ObjectForScripting { get; set; }
@@ -63,7 +62,7 @@ namespace System.Windows.Forms
                         links[new Rectangle(pos, size)] = href;
                     pos.X += size.Width;
                 }
-                else if (element.Style.Display != "none" && !HIDDEN.Contains(element.Tag))
+                else if (element.Style.Display != "none" && element.Tag != "head")
                 {
                     bool block = BLOCKS.Contains(element.Tag);
                     if (block)
@@ -135,7 +134,7 @@ namespace System.Windows.Forms
 
     public class HtmlElement
     {
-        private static readonly string[] VOID = { "br", "img", "input", "meta", "link", "hr" };
+        private static readonly string[] VOID = { "br", "meta", "img" };
         private readonly string attributes;
         internal readonly string Tag;
         internal List<object> Children = new List<object>();
