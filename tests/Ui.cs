@@ -49,6 +49,14 @@ static class Ui
         Environment.SetEnvironmentVariable("EC_ENGINE_FILE", engine == null ? null : file);
     }
 
+    /// <summary>The setup stand-in, compiled once for all the tests.</summary>
+    private static readonly Lazy<byte[]> SetupStandIn = new Lazy<byte[]>(() =>
+    {
+        string exe = Path.Combine(NewFolder(), "ExpressCacheSetup.exe");
+        Process.Start("mcs", "-out:" + exe + " " + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Setup.cs")).WaitForExit();
+        return File.ReadAllBytes(exe);
+    });
+
     /// <summary>Serves an update list of the given versions, and the setup stand-in (or the bytes given).</summary>
     public static UpdateServer Serve(string version, string engineVersion = "1.0.0.0", string listFolder = "Config", byte[] setup = null)
     {
@@ -57,11 +65,7 @@ static class Ui
         File.WriteAllText(Path.Combine(folder, "cache", listFolder, "ExpressCacheLista.xml"),
             "<lista><Application_Installer><version>" + version + "</version><engine_version>" + engineVersion
             + "</engine_version><url>http://updates.example/cache/ExpressCacheSetup.exe</url></Application_Installer></lista>");
-        string setupFile = Path.Combine(folder, "cache", "ExpressCacheSetup.exe");
-        if (setup != null)
-            File.WriteAllBytes(setupFile, setup);
-        else
-            Process.Start("mcs", "-out:" + setupFile + " " + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Setup.cs")).WaitForExit();
+        File.WriteAllBytes(Path.Combine(folder, "cache", "ExpressCacheSetup.exe"), setup ?? SetupStandIn.Value);
         return new UpdateServer(folder, Port);
     }
 
