@@ -62,7 +62,7 @@ public class SettingsTests
     }
 
     [Fact]
-    public void RunOnce_entry_starts_the_installed_program_silently_and_is_removed()
+    public void RunOnce_entry_starts_the_installed_program_silently_and_is_removed_once_or_twice()
     {
         using (Ui.Registry(Registry.CurrentUser, PATH, "InstallPath", "/opt/ec/"))
         using (Ui.Registry(Registry.CurrentUser, @"Software\Microsoft\Windows\CurrentVersion\RunOnce", null, null))
@@ -75,6 +75,7 @@ public class SettingsTests
             Assert.Equal("\"/opt/ec/ExpressCacheApp.exe\" -s", runOnce.GetValue("ExpressCacheUI"));
             reg.DeleteRegRunOnceKey();
             Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\RunOnce").GetValue("ExpressCacheUI"));
+            reg.DeleteRegRunOnceKey();
         }
     }
 

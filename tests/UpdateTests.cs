@@ -104,4 +104,23 @@ public class UpdateTests
             Assert.False(Ui.Visible(app, "messageBox"));
         }
     }
+
+    [Fact]
+    public void A_failed_download_is_reported_and_not_started()
+    {
+        using (ExpressCacheApp app = Ui.Start())
+        using (Ui.Serve("1.0.1.0"))
+        {
+            Ui.Click(app, "checkForUpdates");
+            Ui.WaitFor(() => Ui.Visible(app, "messageBox"));
+            // The setup can't be saved: the program's folder is gone.
+            Directory.Delete(app.getCurrentOutputDirectory(), true);
+            Ui.Click(app, "OkApplicationUpdate");
+            Ui.WaitFor(() => Ui.Inner(app, "textApplicationUpdate") == app.getText("text_update_download_failed"));
+            Assert.False(Ui.Visible(app, "progressApplicationUpdate"));
+
+            Ui.Click(app, "OkApplicationUpdate");
+            Assert.False(Ui.Visible(app, "messageBox"));
+        }
+    }
 }

@@ -60,10 +60,11 @@ namespace VALVANIA.EC.UI
         public lista readXML(String strFullPath)
         {
             debugPrint.print("readXML: lista: " + strFullPath);
+            TextReader reader = null;
             try
             {
                 // Create an instance of the XmlSerializer specifying type and namespace.
-                TextReader reader = new StreamReader(strFullPath);
+                reader = new StreamReader(strFullPath);
                 XmlSerializer serializer = new XmlSerializer(typeof(lista));
                 XmlReaderSettings settings = new XmlReaderSettings();
                 settings.DtdProcessing = DtdProcessing.Ignore;
@@ -80,6 +81,10 @@ namespace VALVANIA.EC.UI
             {
                 Console.WriteLine(excep.Message);
                 debugPrint.print("readXML: Exception: " + excep.Message);
+                if (reader != null)
+                {
+                    reader.Close();
+                }
                 return null;
             }
         }
@@ -106,10 +111,11 @@ namespace VALVANIA.EC.UI
 
         public bool writeXML(String strFullPath, lista myLista)
         {
+            TextWriter writer = null;
             try
             {
                 // Create an instance of the XmlSerializer specifying type and namespace.
-                TextWriter writer = new StreamWriter(strFullPath);
+                writer = new StreamWriter(strFullPath);
                 XmlSerializer serializer = new XmlSerializer(typeof(lista));
 
 
@@ -121,6 +127,11 @@ namespace VALVANIA.EC.UI
             {
                 Console.WriteLine(excep.Message);
                 debugPrint.print("writeXML: Exception: " + excep.Message);
+                if (writer != null)
+                {
+                    writer.Close();
+                }
+                return false;
             }
             return true;
         }
@@ -142,9 +153,9 @@ namespace VALVANIA.EC.UI
             }
             catch (Exception e)
             {
+                debugPrint.print("IsConnectionAvailable: Exception: " + e.Message);
                 if (resFO != null)
                 {
-                    debugPrint.print("IsConnectionAvailable: Exception: " + e.Message);
                     resFO.Close();
                     reqFO = null;
                     return false;
@@ -233,8 +244,8 @@ namespace VALVANIA.EC.UI
 
                 mNewApplicationUrl = appDetails.url;
 
-                int newAppBuildVersion = Convert.ToInt32(strNewVersion);
-                int currentAppBuildVersion = Convert.ToInt32(strCurrentVersion);
+                Version newAppBuildVersion = new Version(appDetails.version);
+                Version currentAppBuildVersion = new Version(MyEC.getAppVersion());
 
                 debugPrint.print("CompletedLista: New application: " + mNewApplicationUrl);
                 debugPrint.print("CompletedLista: Current version: " + strCurrentVersion);
@@ -265,6 +276,10 @@ namespace VALVANIA.EC.UI
                     }
                 }
             }
+            else if (mIsFromUser == true)
+            {
+                OpenApplicationUpdateDialog(mUpdateStatus.download_failed);
+            }
         }
 
         private void CompletedUpdates(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
@@ -285,6 +300,12 @@ namespace VALVANIA.EC.UI
                         debugPrint.print("CompletedUpdates: failed to delete application file" + e1.Message);
                     }
                 }
+            }
+            else if (e.Error != null)
+            {
+                debugPrint.print("CompletedUpdates: Application update failed: " + e.Error.Message);
+                MyEC.javascriptToggleLayer("progressApplicationUpdate", false);
+                OpenApplicationUpdateDialog(mUpdateStatus.download_failed);
             }
             else
             {

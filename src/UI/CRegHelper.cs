@@ -69,9 +69,7 @@ namespace VALVANIA.EC.UI
         {
             String strEntry;
             strEntry = "\"" + GetValueKey(RegInstallFolder) + RegApplicationApp + "\" -s";
-            RegistryKey RegKey = Registry.CurrentUser.OpenSubKey("Software", true).OpenSubKey("Microsoft", true).
-                                                    OpenSubKey("Windows", true).OpenSubKey("CurrentVersion", true).
-                                                    OpenSubKey("RunOnce", true);
+            RegistryKey RegKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\RunOnce", true);
             if (RegKey != null)
             {
                 RegKey.SetValue(RegApplicationUI, strEntry, RegistryValueKind.String);
@@ -81,12 +79,10 @@ namespace VALVANIA.EC.UI
 
         public void DeleteRegRunOnceKey()
         {
-            RegistryKey RegKey = Registry.CurrentUser.OpenSubKey("Software", true).OpenSubKey("Microsoft", true).
-                                                    OpenSubKey("Windows", true).OpenSubKey("CurrentVersion", true).
-                                                    OpenSubKey("RunOnce", true);
+            RegistryKey RegKey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\RunOnce", true);
             if (RegKey != null)
             {
-                RegKey.DeleteValue(RegApplicationUI);
+                RegKey.DeleteValue(RegApplicationUI, false);
                 RegKey.Close();
             }
         }
@@ -145,6 +141,7 @@ namespace VALVANIA.EC.UI
             object value = subKey.GetValue(name);
             if (value == null)
             {
+                subKey.Close();
                 return ret;
             }
             ret = value.ToString();
@@ -167,6 +164,7 @@ namespace VALVANIA.EC.UI
             object value = subKey.GetValue(name);
             if (value == null)
             {
+                subKey.Close();
                 return ret;
             }
             ret = value.ToString();
@@ -186,6 +184,7 @@ namespace VALVANIA.EC.UI
             object value = subKey.GetValue(name);
             if (value == null)
             {
+                subKey.Close();
                 return ret;
             }
             ret = Convert.ToInt32(value);

@@ -22,7 +22,7 @@ namespace VALVANIA.EC.UI
                 StackFrame sf = new StackFrame();
                 sf = st.GetFrame(1);
 
-                string strClassFileName = sf.GetFileName();
+                string strClassFileName = sf.GetFileName() ?? String.Empty;
                 // Keeps only the file name after the last backslash.
                 strClassFileName = strClassFileName.Substring(strClassFileName.LastIndexOf("\\") + 1);
                 

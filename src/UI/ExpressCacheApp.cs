@@ -127,13 +127,13 @@ namespace VALVANIA.EC.UI
             applicationUpdate.OpenNewApplicationUpdateDialog();
         }
 
-        // Versions compare as CompletedLista compares them: digits without the dots.
+        // Versions compare as CompletedLista compares them, part by part.
         public bool IsEngineNewInLista()
         {
-            String strInstalled = regHelper.GetStringValueKey(regHelper.RegECLocation, "Version").Replace(".", "");
+            String strInstalled = regHelper.GetStringValueKey(regHelper.RegECLocation, "Version");
             if (strInstalled == String.Empty)
                 return true;
-            return Convert.ToInt32(applicationUpdate.mNewEngineVersion.Replace(".", "")) > Convert.ToInt32(strInstalled);
+            return new Version(applicationUpdate.mNewEngineVersion) > new Version(strInstalled);
         }
 
         // The delay lets the setup start before the program ends.
