@@ -182,8 +182,8 @@ namespace VALVANIA.EC
             if (ret == 0)
             {
                 // convert to MB
-                iReadSize = (int)(m_stats.TotalReadSize/(UInt64)(1000000));
-                iCacheSize = (int)(m_stats.TotalCacheReadSize / (UInt64)(1000000));
+                iReadSize = (int)(m_stats.TotalReadSize / 1000000);
+                iCacheSize = (int)(m_stats.TotalCacheReadSize / 1000000);
 
                 // If either total is above 99,999 MB, both switch to GB, e.g. 150,000 MB becomes
                 // 150.
@@ -208,13 +208,13 @@ namespace VALVANIA.EC
                 // and 780.
                 if (iReadSize > iCacheSize)
                 {
-                    this.chart1.ChartAreas[0].AxisY.Maximum = (double)1.2 * iReadSize;
-                    minValue = (double)(iCacheSize) - ((double)(iReadSize) * (double)(0.12));
+                    this.chart1.ChartAreas[0].AxisY.Maximum = 1.2 * iReadSize;
+                    minValue = iCacheSize - iReadSize * 0.12;
                 }
                 else
                 {
-                    this.chart1.ChartAreas[0].AxisY.Maximum = (double)1.2 * iCacheSize;
-                    minValue = (double)(iReadSize) - ((double)(iCacheSize) * (double)(0.12));
+                    this.chart1.ChartAreas[0].AxisY.Maximum = 1.2 * iCacheSize;
+                    minValue = iReadSize - iCacheSize * 0.12;
                 }
 
                 if (minValue < 0)
@@ -245,7 +245,7 @@ namespace VALVANIA.EC
             ptSeries.Points.AddXY(timeStamp.ToOADate(), value);
             // Points older than 55 s are dropped. The point just added is never older, so the loop
             // always leaves one.
-            double removeBefore = timeStamp.AddSeconds((55) * (-1)).ToOADate();
+            double removeBefore = timeStamp.AddSeconds(-55).ToOADate();
             while (ptSeries.Points[0].XValue < removeBefore)
             {
                 ptSeries.Points.RemoveAt(0);
