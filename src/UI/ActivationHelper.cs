@@ -16,9 +16,8 @@ namespace VALVANIA.EC.UI
 
         public Boolean getOEMName(ExpressCache ec)
         {
-            uint hr = 0;
             EC_LICENSE_INFO info = new EC_LICENSE_INFO();
-            hr = ec.GetLicenseInfo(ref info);
+            uint hr = ec.GetLicenseInfo(ref info);
             if (hr == 0)
             {
                 OEMName = info.OEMName;

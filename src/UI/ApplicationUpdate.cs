@@ -73,7 +73,6 @@ namespace VALVANIA.EC.UI
 
                 // Use the Deserialize method to restore the object's state.
                 lista myLista = (lista)serializer.Deserialize(xmlReader);
-                listaApplication_Installer appDetails = myLista.Application_Installer;
                 reader.Close();
                 return myLista;
             }
@@ -140,8 +139,7 @@ namespace VALVANIA.EC.UI
         {
             Uri MyUri = new Uri(strURL);
 
-            System.Net.WebRequest reqFO = null;
-            reqFO = System.Net.WebRequest.Create(MyUri);
+            System.Net.WebRequest reqFO = System.Net.WebRequest.Create(MyUri);
 
             System.Net.WebResponse resFO = null;
             try
@@ -230,10 +228,9 @@ namespace VALVANIA.EC.UI
         private void CompletedLista(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
             lista myLista = readXML(mLista);
-            listaApplication_Installer appDetails = new listaApplication_Installer();
             if (myLista != null)
             {
-                appDetails = myLista.Application_Installer;
+                listaApplication_Installer appDetails = myLista.Application_Installer;
 
                 String strNewVersion;
                 strNewVersion = appDetails.version.Replace(".", "");

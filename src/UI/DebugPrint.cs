@@ -19,8 +19,7 @@ namespace VALVANIA.EC.UI
                 // Frame 0 is print itself, so frame 1 is its caller; passing true loads file and
                 // line info, which needs debug symbols.
                 StackTrace st = new StackTrace(0, true);
-                StackFrame sf = new StackFrame();
-                sf = st.GetFrame(1);
+                StackFrame sf = st.GetFrame(1);
 
                 string strClassFileName = sf.GetFileName() ?? String.Empty;
                 // Keeps only the file name after the last backslash.
