@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -16,7 +18,17 @@ using Xunit;
 /// </summary>
 static class Ui
 {
-    public const int Port = 8124;
+    /// <summary>A port free at the start: other runs on the same host may hold any fixed one.</summary>
+    public static readonly int Port = FreePort();
+
+    static int FreePort()
+    {
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
 
     static Ui()
     {
