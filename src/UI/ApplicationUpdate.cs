@@ -233,16 +233,16 @@ namespace VALVANIA.EC.UI
                 listaApplication_Installer appDetails = myLista.Application_Installer;
 
                 String strNewVersion;
-                strNewVersion = appDetails.version.Replace(".", "");
+                strNewVersion = appDetails.version;
                 mNewEngineVersion = appDetails.engine_version;
 
                 String strCurrentVersion;
-                strCurrentVersion = MyEC.getAppVersion().Replace(".", "");
+                strCurrentVersion = MyEC.getAppVersion();
 
                 mNewApplicationUrl = appDetails.url;
 
-                Version newAppBuildVersion = new Version(appDetails.version);
-                Version currentAppBuildVersion = new Version(MyEC.getAppVersion());
+                Version newAppBuildVersion = new Version(strNewVersion);
+                Version currentAppBuildVersion = new Version(strCurrentVersion);
 
                 debugPrint.print("CompletedLista: New application: " + mNewApplicationUrl);
                 debugPrint.print("CompletedLista: Current version: " + strCurrentVersion);
